@@ -175,7 +175,9 @@ namespace AssistTool.src.Command
                         }
                         cp.Flags = cp.Flags | CspProviderFlags.UseExistingKey;
 
-                        using (var newrsa = new RSACryptoServiceProvider(cp))
+                        // A key with no container name (as Mono returns) can't be reopened,
+                        // so it signs by itself.
+                        using (var newrsa = string.IsNullOrEmpty(cp.KeyContainerName) ? oldrsa : new RSACryptoServiceProvider(cp))
                         {
                             // Sign with SHA256
                             var signedData = newrsa.SignData(sendData, "SHA256");

@@ -36,28 +36,28 @@ namespace AssistTool.src.Common
         {
             lock (lock_obj_)
             {
-                debug_.InfoLog(msg);
+                debug_.InfoLog(createLogMessage(msg));
             }
         }
         public static void Error(string msg)
         {
             lock (lock_obj_)
             {
-                debug_.ErrorLog(msg);
+                debug_.ErrorLog(createLogMessage(msg));
             }
         }
         public static void Warn(string msg)
         {
             lock (lock_obj_)
             {
-                debug_.WarnLog(msg);
+                debug_.WarnLog(createLogMessage(msg));
             }
         }
         public static void Debug(string msg)
         {
             lock (lock_obj_)
             {
-                debug_.DebugLog(msg);
+                debug_.DebugLog(createLogMessage(msg));
             }
         }
         /// <summary>

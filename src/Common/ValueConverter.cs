@@ -23,9 +23,9 @@ namespace AssistTool.src.Common
                 case HttpStatusCode.OK:
                     break;
                 default:
-                    // HttpStatusCode has no named member for 429, so ToString gives the number
-                    // itself, and that number is compared as a string.
-                    if (code.ToString() == "429") // not defined in dotnet 4.5
+                    // HttpStatusCode has no named member for 429 in .NET Framework, while Mono
+                    // names it, so the number itself is compared.
+                    if ((int)code == 429) // not defined in dotnet 4.5
                     {
                         status = PortCheckResult.ERR_SERVER_ACCESS_LIMIT;
                     }
