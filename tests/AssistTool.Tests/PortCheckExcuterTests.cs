@@ -67,5 +67,29 @@ namespace AssistTool.Tests
             var output = Run(-1, "-t", "no..such", "15000");
             Assert.EndsWith(Properties.Resources.ErrMsgServerDNSResolution + Environment.NewLine, output);
         }
+
+        // The tests below need the setup of stubs/setup.sh: the test server, the certificate and
+        // OpenVPN on port 15000, with nothing on 15001.
+        [Fact]
+        public void TcpCheckConfirmsTheFirstPortInTheOpenVPNLog()
+        {
+            var output = Run(0, "-t", "localhost", "15000");
+            Assert.Contains("-RESULT TCP 15000 Success." + Environment.NewLine + "-RESULT TCP 15001 NG." + Environment.NewLine, output);
+        }
+
+        [Fact]
+        public void UdpCheckAnswersEveryPort()
+        {
+            var output = Run(0, "-u", "localhost", "16000", "3");
+            Assert.Contains("-RESULT UDP 16000 Success." + Environment.NewLine + "-RESULT UDP 16001 Success." + Environment.NewLine
+                + "-RESULT UDP 16002 Success." + Environment.NewLine, output);
+        }
+
+        [Fact]
+        public void HostOfAnotherAddressGivesTheRemoteIP()
+        {
+            var output = Run(-1, "-t", "127.0.0.2", "15000");
+            Assert.Contains(string.Format(Properties.Resources.ErrMsgDifferentAddress, "CCM", "127.0.0.2") + "127.0.0.1" + Environment.NewLine, output);
+        }
     }
 }
