@@ -107,8 +107,9 @@ static async Task<bool> ReachTcp(IPAddress address, int port)
     try
     {
         await client.ConnectAsync(address, port).WaitAsync(TimeSpan.FromSeconds(3));
-        // Held a moment, so the listener has logged the connection before the answer.
-        await Task.Delay(500);
+        // Held a moment, so the listener has logged the connection before the answer: OpenVPN
+        // accepts and logs it up to about half a second after the connect.
+        await Task.Delay(1500);
         return true;
     }
     catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
