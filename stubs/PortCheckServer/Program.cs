@@ -103,18 +103,27 @@ static async Task<string> Check(JsonElement check, IPAddress remote)
 
 static async Task<bool> ReachTcp(IPAddress address, int port)
 {
-    using var client = new TcpClient(address.AddressFamily);
-    try
+    // OpenVPN listens again about a second after each connection closes, so a refused connect is
+    // tried again for two seconds.
+    for (var tries = 0; ; tries++)
     {
-        await client.ConnectAsync(address, port).WaitAsync(TimeSpan.FromSeconds(3));
-        // Held a moment, so the listener has logged the connection before the answer: OpenVPN
-        // accepts and logs it up to about half a second after the connect.
-        await Task.Delay(1500);
-        return true;
-    }
-    catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
-    {
-        return false;
+        using var client = new TcpClient(address.AddressFamily);
+        try
+        {
+            await client.ConnectAsync(address, port).WaitAsync(TimeSpan.FromSeconds(3));
+            // Held a moment, so the listener has logged the connection before the answer: OpenVPN
+            // accepts and logs it up to about half a second after the connect.
+            await Task.Delay(1500);
+            return true;
+        }
+        catch (SocketException) when (tries < 10)
+        {
+            await Task.Delay(200);
+        }
+        catch (Exception ex) when (ex is SocketException || ex is TimeoutException)
+        {
+            return false;
+        }
     }
 }
 
