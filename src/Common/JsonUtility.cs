@@ -37,13 +37,15 @@ namespace AssistTool.src.Common
         }
 
         /// <summary>
-        /// Empty or unreadable text, such as an error page, gives an empty message and no results.
+        /// Empty or unreadable text, such as an error page, gives an empty message and no results,
+        /// and so does a message or results sent as null.
         /// </summary>
         public static ResponseData DeserializeJsonResponseData(string text)
         {
             try
             {
-                return new JavaScriptSerializer().Deserialize<ResponseData>(text) ?? new ResponseData();
+                var data = new JavaScriptSerializer().Deserialize<ResponseData>(text) ?? new ResponseData();
+                return new ResponseData { message = data.message ?? "", results = data.results ?? new List<ReslutData>() };
             }
             catch (Exception ex)
             {

@@ -57,6 +57,7 @@ namespace AssistTool.Tests
         [InlineData("")]
         [InlineData("<html>Bad Gateway</html>")]
         [InlineData("{\"results\":[]}")]
+        [InlineData("{\"message\":null,\"results\":null}")]
         public void UnreadableResponseGivesEmptyMessage(string text)
         {
             var response = JsonUtility.DeserializeJsonResponseData(text);
