@@ -72,7 +72,6 @@ namespace AssistTool.src.Common
             var fileName = filePaths != null ? filePaths[filePaths.Length - 1] : "";
             var method = st.GetMethod();
             var lineNumber = st.GetFileLineNumber();
-            string[] lines = msg.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
             return string.Format("{0}{1}{2}", (fileName == "" ? fileName : fileName + "," ), (method == null ? "" : method + ","), (lineNumber == 0 ? "" : lineNumber.ToString())) + ": " + msg;
         }
