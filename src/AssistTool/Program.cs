@@ -8,8 +8,7 @@ namespace AssistTool
         /// </summary>
         static int Main(string[] args)
         {
-            var executer_ = new src.PortCheckExcuter();
-            return executer_.PortCheckExecute(args);
+            return new src.PortCheckExcuter().PortCheckExecute(args);
         }
     }
 }
