@@ -46,7 +46,7 @@ namespace AssistTool.src.Command
             string newFilePath = System.IO.Path.GetTempPath() + "openvpn_new" + fileIndex.ToString() + ".log";
             try
             {
-                System.IO.File.Copy(Properties.Resources.OpenVPNLogDirectoryPath + "openvpn" + fileIndex.ToString() + ".log", System.IO.Path.GetTempPath() + "openvpn_new" + fileIndex.ToString() + ".log", true);
+                System.IO.File.Copy(Properties.Resources.OpenVPNLogDirectoryPath + "openvpn" + fileIndex.ToString() + ".log", newFilePath, true);
                 using (System.IO.StreamReader backupFile = new System.IO.StreamReader(backupFilePath)) {
                     using (System.IO.StreamReader newFile = new System.IO.StreamReader(newFilePath))
                     {
